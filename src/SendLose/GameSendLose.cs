@@ -47,7 +47,7 @@ namespace Assets.Plugins.Scripts.SendLose
       _infoJson["mac"] = SystemConfig.macAddress;
       _infoJson["ip"] = SystemConfig.ipAddress;
       _infoJson["agent_id"] = Main.GetAgentId();
-      _infoJson["server_id"] = Convert.ToInt32(SystemConfig.ServerID == string.Empty ? "0" : SystemConfig.AgentID);
+      _infoJson["server_id"] = Convert.ToInt32(SystemConfig.ServerID == string.Empty ? "0" : SystemConfig.ServerID);
 
       _infoJson["device_name"] = SystemConfig.mMachine;
       _infoJson["memory"] = UnityEngine.SystemInfo.systemMemorySize;
@@ -159,7 +159,7 @@ namespace Assets.Plugins.Scripts.SendLose
       json["role_id"] = SystemConfig.RoleId;
       json["resolution"] = UnityEngine.Screen.currentResolution.width + "x" + UnityEngine.Screen.currentResolution.height;
       json["agent_id"] = Main.GetAgentId();
-      json["server_id"] = Convert.ToInt32(SystemConfig.ServerID == string.Empty ? "0" : SystemConfig.AgentID);
+      json["server_id"] = Convert.ToInt32(SystemConfig.ServerID == string.Empty ? "0" : SystemConfig.ServerID);
       json["dt"] = DateTime.Now.Year + "-" + GetDateStr(DateTime.Now.Month) + "-" + GetDateStr(DateTime.Now.Day);
 
       _lastSendTime = DateTime.Now.Ticks / 10000;
