@@ -24,11 +24,11 @@ namespace Assets.Plugins.Scripts
         public static string REAL_AGENTNAME = string.Empty;
         public static int UPF_NUM;
 
-        // 设备信息
-        public static string deviceName = SystemInfo.deviceName;
-        public static string resolution = Screen.currentResolution.width + "x" + Screen.currentResolution.height;
-        public static string operatingSystem = SystemInfo.operatingSystem;
-        public static int systemMemorySize = SystemInfo.systemMemorySize;
+        // 设备信息，用到时才读取（引擎加载场景时不能读取）
+        public static string deviceName { get { return SystemInfo.deviceName; } }
+        public static string resolution { get { return Screen.currentResolution.width + "x" + Screen.currentResolution.height; } }
+        public static string operatingSystem { get { return SystemInfo.operatingSystem; } }
+        public static int systemMemorySize { get { return SystemInfo.systemMemorySize; } }
 
         public static int GetPfNum()
         {

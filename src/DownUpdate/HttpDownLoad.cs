@@ -249,7 +249,8 @@ namespace Assets.Plugins.Scripts.DownUpdate
             string saveFilePath = curDownTask.fileName;
             long downLoadedSize = downFileLgth;
             curSize = downLoadedSize;
-            float lastTime = Time.time;
+            System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();   // Time.time只能在主线程读取
+            float lastTime = 0;
             // 下载文件并写入本地目录
             using (Stream netStream = webResponse.GetResponseStream())
             {
@@ -263,7 +264,7 @@ namespace Assets.Plugins.Scripts.DownUpdate
                     int dataGotLgth = 0;// The number of bytes read
                     do
                     {
-                        float CurrTime = Time.time;
+                        float CurrTime = (float)clock.Elapsed.TotalSeconds;
                         if (CurrTime - lastTime >= 0.2f)
                         {
                             lastTime = CurrTime;

@@ -524,6 +524,7 @@ namespace Assets.Plugins.Scripts.DownUpdate
                     float downloadSize = FileUtils.GetFileSize(_downFileName);
                     Single<SystemAlert>.Instance.Show("剩余" + AutoKbOrMb(_totalSize - downloadSize) + "资源等待下载，建议在wifi环境下更新。\n确认下载？", delegate
                     {
+                        _netState = Application.internetReachability;
                         Single<HttpDownLoad>.Instance.RestartDownloadTask();
                     }, "确定");
                 }

@@ -8,7 +8,7 @@ namespace Assets.Plugins.Scripts.Login
     /// </summary>
     public static class UIBuilder
     {
-        public static T Add<T>(GameObject parent, string name) where T : Component, new()
+        public static T Add<T>(GameObject parent, string name) where T : Component
         {
             GameObject go = new GameObject(name);
             go.transform.SetParent(parent.transform);

@@ -12,10 +12,17 @@ namespace UnityEngine
     {
         private static readonly Stopwatch _clock = Stopwatch.StartNew();
 
-        /// <summary>Seconds since the player started; safe to read from any thread.</summary>
+        /// <summary>Seconds since the player started; as in Unity, only on the thread that runs the frames.</summary>
         public static float time
         {
-            get { return (float)_clock.Elapsed.TotalSeconds; }
+            get
+            {
+                if (Player.mainThread != 0 && Player.mainThread != Environment.CurrentManagedThreadId)
+                {
+                    throw new InvalidOperationException("get_time can only be called from the main thread.");
+                }
+                return (float)_clock.Elapsed.TotalSeconds;
+            }
         }
     }
 
@@ -61,6 +68,11 @@ namespace UnityEngine
         public static void SetInt(string key, int value)
         {
             _ints[key] = value;
+        }
+
+        public static void DeleteAll()
+        {
+            _ints.Clear();
         }
 
         public static void Save()

@@ -59,9 +59,9 @@ namespace UnityEngine
             }
         }
 
-        public T AddComponent<T>() where T : Component, new()
+        public T AddComponent<T>() where T : Component
         {
-            T component = new T();
+            T component = (T)Activator.CreateInstance(typeof(T), true);
             component.gameObject = this;
             components.Add(component);
             MonoBehaviour behaviour = component as MonoBehaviour;

@@ -15,6 +15,8 @@ namespace UnityEngine
 
         public static bool HasQuit { get; set; }
 
+        internal static int mainThread;
+
         public static void Run()
         {
             new Thread(delegate()
@@ -38,6 +40,7 @@ namespace UnityEngine
 
         public static void Frame()
         {
+            mainThread = Environment.CurrentManagedThreadId;
             string line;
             while (_typed.TryDequeue(out line))
             {

@@ -39,6 +39,7 @@ namespace Launcher.Tests
             {
                 UnityEngine.Object.Destroy(_shell);
             }
+            Player.Frame();   // the frames run on this test's thread from here on
             lock (Console.Out)
             {
                 _screen.GetStringBuilder().Clear();
@@ -54,6 +55,7 @@ namespace Launcher.Tests
                 Single<HttpDownLoad>.Instance.DelDownQueueTask();
             }
             Single<HttpDownLoad>.Instance.Resume();
+            PlayerPrefs.DeleteAll();
             Player.HasQuit = false;
             Application.platform = platform;
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;

@@ -152,15 +152,23 @@ namespace Launcher.Tests
         }
 
         [Fact]
-        public void NetworkWatch_PausesADownloadWhenTheNetworkIsLostAndResumesIt()
+        public void NetworkWatch_PausesADownloadWhenTheNetworkIsLostOrTurnsToMobileData()
         {
             Device.New(kbPerSecond: 100);
-            Device.MakeZip(Path.Combine(Device.Folder, "res_2.zip"), "2", 600000, "big.bin");
+            Device.MakeZip(Path.Combine(Device.Folder, "res_2.zip"), "2", 1200000, "big.bin");
             Device.Launch();
             Device.RunUntil(() => File.Exists(Patch("res_2.zip")));
 
-            Player.Input("net NotReachable");
+            // from Wi-Fi to mobile data: asked once, then the download goes on there
+            Player.Input("net ReachableViaCarrierDataNetwork");
             Device.RunUntil(() => Device.Screen.Contains("资源等待下载，建议在wifi环境下更新"));
+            Player.Input("确定");
+            DateTime nextCheck = DateTime.Now.AddSeconds(6);
+            Device.RunUntil(() => DateTime.Now > nextCheck);
+            Assert.Single(Regex.Matches(Device.Screen, @"\[show\] SystemAlert"));
+
+            Player.Input("net NotReachable");
+            Device.RunUntil(() => Regex.Matches(Device.Screen, @"\[show\] SystemAlert").Count == 2);
             Thread.Sleep(300);
             long held = new FileInfo(Patch("res_2.zip")).Length;
             Thread.Sleep(500);
@@ -168,7 +176,7 @@ namespace Launcher.Tests
 
             Player.Input("net ReachableViaLocalAreaNetwork");
             Device.RunUntil(() => Reported("10407"), 40);
-            Assert.Contains("[hide] SystemAlert", Device.Screen);
+            Assert.Equal(3, Regex.Matches(Device.Screen, @"\[hide\] SystemAlert").Count);
         }
 
         [Fact]

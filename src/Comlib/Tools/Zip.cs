@@ -21,7 +21,11 @@ namespace Assets.Plugins.Scripts.Comlib.Tools
                 long num = 0;
                 foreach (ZipArchiveEntry entry in archive.Entries)
                 {
-                    string outFile = Path.Combine(outPath, entry.FullName);
+                    string outFile = Path.GetFullPath(Path.Combine(outPath, entry.FullName));
+                    if (!outFile.StartsWith(Path.TrimEndingDirectorySeparator(Path.GetFullPath(outPath)) + Path.DirectorySeparatorChar))
+                    {
+                        throw new IOException("解压路径不在目录内：" + entry.FullName);
+                    }
                     if (entry.FullName.EndsWith("/"))
                     {
                         Directory.CreateDirectory(outFile);

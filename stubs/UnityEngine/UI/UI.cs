@@ -25,6 +25,8 @@ namespace UnityEngine.UI
 
     public class Button : Behaviour
     {
+        protected Button() { }
+
         public UnityEvent onClick { get; } = new UnityEvent();
     }
 
