@@ -19,10 +19,11 @@ namespace Assets.Plugins.Scripts.Comlib.Tools
             {
                 long total = archive.Entries.Count;
                 long num = 0;
+                string outDir = Path.TrimEndingDirectorySeparator(Path.GetFullPath(outPath)) + Path.DirectorySeparatorChar;
                 foreach (ZipArchiveEntry entry in archive.Entries)
                 {
                     string outFile = Path.GetFullPath(Path.Combine(outPath, entry.FullName));
-                    if (!outFile.StartsWith(Path.TrimEndingDirectorySeparator(Path.GetFullPath(outPath)) + Path.DirectorySeparatorChar))
+                    if (!outFile.StartsWith(outDir))
                     {
                         throw new IOException("解压路径不在目录内：" + entry.FullName);
                     }
