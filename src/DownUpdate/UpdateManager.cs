@@ -84,11 +84,11 @@ namespace Assets.Plugins.Scripts.DownUpdate
                 switch (code)
                 {
                     case CODE_DIFF:
-                        GameSendLose.SendLose("10202");
+                        GameSendLose.SendLose(LoseCodeFirstConst.CHECK_UPDATE_DIFF);
                         CheckDiffNetWork(jsonData, delegate { DownDiffPackage(jsonData, DiffPackageComplete, DiffPackageError); });
                         break;
                     case CODE_APP:
-                        GameSendLose.SendLose("10204");
+                        GameSendLose.SendLose(LoseCodeFirstConst.CHECK_UPDATE_ALL);
 
                         if (Application.platform == RuntimePlatform.IPhonePlayer)
                         {
@@ -101,7 +101,7 @@ namespace Assets.Plugins.Scripts.DownUpdate
                         }
                         break;
                     default:
-                        GameSendLose.SendLose("10203");
+                        GameSendLose.SendLose(LoseCodeFirstConst.CHECK_UPDATE_NONE);
                         CallEnterGame();
                         break;
                 }
@@ -120,7 +120,7 @@ namespace Assets.Plugins.Scripts.DownUpdate
             {
                 if (_netState == NetworkReachability.ReachableViaLocalAreaNetwork)
                 {
-					GameSendLose.SendLose("10402");
+					GameSendLose.SendLose(LoseCodeFirstConst.CHECK_NET_WIFI);
                     downDiff();
                 }
                 else
@@ -132,7 +132,7 @@ namespace Assets.Plugins.Scripts.DownUpdate
                         totalSize += Convert.ToInt32(singleJsonData[2].ToString());
                     }
                     string strTotalSize = AutoKbOrMb(totalSize);
-					GameSendLose.SendLose("10403");
+					GameSendLose.SendLose(LoseCodeFirstConst.CHECK_NET_NOT_WIFI);
                     Single<SystemAlert>.Instance.Show("检测到新版本更新，总大小为" + strTotalSize + "，需要更新后才能进行游戏。\n建议使用WIFI网络下载新版本。", delegate
                         {
                             downDiff();
@@ -154,14 +154,14 @@ namespace Assets.Plugins.Scripts.DownUpdate
         {
             FileUtils.CreateDirectory(SystemConfig.DownPath);
             string sizeJson = JsonUtil.GetJsonString(jsonData, "size", JsonUtil.jsonOption);
-			GameSendLose.SendLose("10301");
+			GameSendLose.SendLose(LoseCodeFirstConst.CHECK_NEED_GOTO_SHOP);
             if (sizeJson == string.Empty || sizeJson == "null" || sizeJson == "NULL")
             {
                 Single<SystemAlert>.Instance.Show("检测到有新版本，请前往商店进行更新！\n（错误码：1204502）", delegate
                 {
                     if (SystemConfig.GetSysCfg("pfName").Equals("mcios"))
                     {
-						GameSendLose.SendLose("10302");
+						GameSendLose.SendLose(LoseCodeFirstConst.GOTO_SHOP);
 						Application.OpenURL(_appStoreURL);
                     }
                     Application.Quit();
@@ -202,7 +202,7 @@ namespace Assets.Plugins.Scripts.DownUpdate
         /// </summary>
         private void CheckError()
         {
-            GameSendLose.SendLose("10206");
+            GameSendLose.SendLose(LoseCodeFirstConst.CHECK_UPDATE_CONNECT_FAIL);
             EventQueue.DelTimer(_updateKey);
             string msg = "连接不到服务器，是否重新连接";
             NetworkReachability net = Application.internetReachability;
@@ -221,10 +221,10 @@ namespace Assets.Plugins.Scripts.DownUpdate
         /// </summary>
         private void DownDiffPackage(JsonData jsonData, Action<JsonData> downComplete, Action downError)
         {
-			GameSendLose.SendLose("10405");
+			GameSendLose.SendLose(LoseCodeFirstConst.DOWN_DIFF);
             JsonData jsonArr = JsonUtil.GetJsonData(jsonData, "UpdateList", JsonUtil.jsonNotNull);
             int len = jsonArr.Count;
-			GameSendLose.SendLose("10404");
+			GameSendLose.SendLose(LoseCodeFirstConst.CHECK_DIFF_LIST);
             for (int i = 0; i < len; ++i)
             {
                 JsonData singleJsonData = jsonArr[i];
@@ -264,7 +264,7 @@ namespace Assets.Plugins.Scripts.DownUpdate
         /// </summary>
         private void DownApp(JsonData jsonData, Action<JsonData> downComplete, Action downError)
         {
-			GameSendLose.SendLose("10207");
+			GameSendLose.SendLose(LoseCodeFirstConst.CHECK_UPDATE_DOWN_APP_START);
 
             string url = JsonUtil.GetJsonString(jsonData, "newPacket");
             string md5 = JsonUtil.GetJsonString(jsonData, "sign");
@@ -396,7 +396,7 @@ namespace Assets.Plugins.Scripts.DownUpdate
                         version = vers;
                 }
                 SystemConfig.SaveResVersion(version.ToString());
-				GameSendLose.SendLose("10406");
+				GameSendLose.SendLose(LoseCodeFirstConst.SAVE_APP_VER);
                 GLog.Info("--->保存版本号：" + version);
                 SystemConfig.SaveExtCfg();
                 FileUtils.Delete(SystemConfig.DownPath);
@@ -409,7 +409,7 @@ namespace Assets.Plugins.Scripts.DownUpdate
         /// </summary>
         private void DiffPackageError()
         {
-			GameSendLose.SendLose("10408");
+			GameSendLose.SendLose(LoseCodeFirstConst.DOWN_DIFF_ERROR);
             CloseCheckNetWork();
             Single<SystemAlert>.Instance.Show("下载差异包失败，是否重新下载", delegate
             {
@@ -422,7 +422,7 @@ namespace Assets.Plugins.Scripts.DownUpdate
         /// </summary>
         private void AppDownComplete(JsonData jsonData)
         {
-			GameSendLose.SendLose("10208");
+			GameSendLose.SendLose(LoseCodeFirstConst.CHECK_UPDATE_DOWN_APP_DONE);
             Single<ApkLoading>.Instance.SetNoUseInfoShow(true);
             CloseCheckNetWork();
             
@@ -437,7 +437,7 @@ namespace Assets.Plugins.Scripts.DownUpdate
                 {
 					GLog.Warning("此时应该安装IPA，但下载到的文件却不是IPA，检查一下文件类型：" + fileName);
                 }
-				GameSendLose.SendLose("10211");
+				GameSendLose.SendLose(LoseCodeFirstConst.CHECK_UPDATE_INSTALL_IPA);
                 InstallIpa(downFile);
             }
             else if (Application.platform == RuntimePlatform.Android)
@@ -446,7 +446,7 @@ namespace Assets.Plugins.Scripts.DownUpdate
                 {
 					GLog.Warning("此时应该安装APK，但下载到的文件却不是APK，检查一下文件类型：" + fileName);
                 }
-				GameSendLose.SendLose("10210");
+				GameSendLose.SendLose(LoseCodeFirstConst.CHECK_UPDATE_INSTALL_APK);
 
                 InstallApk(downFile);
             }
@@ -461,7 +461,7 @@ namespace Assets.Plugins.Scripts.DownUpdate
         /// </summary>
         private void AppDownError()
         {
-			GameSendLose.SendLose("10209");
+			GameSendLose.SendLose(LoseCodeFirstConst.CHECK_UPDATE_DOWN_APP_ERROR);
             CloseCheckNetWork();
             Single<SystemAlert>.Instance.Show("下载完整包失败，是否重新下载", delegate
             {
