@@ -47,11 +47,7 @@ namespace Assets.Plugins.Scripts.PlatForm
     /// <returns></returns>
     public static long GetAvailableInternalMemorySize()
     {
-      long meoryTotal = 0;
-
-      meoryTotal = Single<JavaIosBridge>.Instance.CallJava<long>("getAvailableInternalMemorySize");
-
-      return meoryTotal;
+      return Single<JavaIosBridge>.Instance.CallJava<long>("getAvailableInternalMemorySize");
     }
 
     /// <summary>
@@ -60,11 +56,7 @@ namespace Assets.Plugins.Scripts.PlatForm
     /// <returns></returns>
     public static string GetPhoneModel()
     {
-      string phoneModel = string.Empty;
-
-      phoneModel = Single<JavaIosBridge>.Instance.CallJava<string>("getPhoneModel");
-
-      return phoneModel;
+      return Single<JavaIosBridge>.Instance.CallJava<string>("getPhoneModel");
     }
 
     /// <summary>
@@ -73,11 +65,7 @@ namespace Assets.Plugins.Scripts.PlatForm
     /// <returns></returns>
     public static string GetOSVersion()
     {
-      string osVersion = string.Empty;
-
-      osVersion = Single<JavaIosBridge>.Instance.CallJava<string>("getOSVersion");
-
-      return osVersion;
+      return Single<JavaIosBridge>.Instance.CallJava<string>("getOSVersion");
     }
 
     /// <summary>
@@ -86,11 +74,7 @@ namespace Assets.Plugins.Scripts.PlatForm
     /// <returns></returns>
     public static bool IsIphoneX()
     {
-      bool resule = false;
-
-      resule = false;
-
-      return resule;
+      return false;
     }
 
     /// <summary>
@@ -128,11 +112,7 @@ namespace Assets.Plugins.Scripts.PlatForm
     /// <returns></returns>
     public static long GetTotalInternalMemorySize()
     {
-      long meoryTotal = 0;
-
-      meoryTotal = Single<JavaIosBridge>.Instance.CallJava<long>("getTotalInternalMemorySize");
-
-      return meoryTotal;
+      return Single<JavaIosBridge>.Instance.CallJava<long>("getTotalInternalMemorySize");
     }
 
 
@@ -142,11 +122,7 @@ namespace Assets.Plugins.Scripts.PlatForm
     /// <returns></returns>
     public static long GetAvailableExternalMemorySize()
     {
-      long meoryTotal = 0;
-
-      meoryTotal = Single<JavaIosBridge>.Instance.CallJava<long>("getAvailableExternalMemorySize");
-
-      return meoryTotal;
+      return Single<JavaIosBridge>.Instance.CallJava<long>("getAvailableExternalMemorySize");
     }
 
     /// <summary>
@@ -155,11 +131,7 @@ namespace Assets.Plugins.Scripts.PlatForm
     /// <returns></returns>
     public static long GetTotalMemorySize()
     {
-      long meoryTotal = 0;
-
-      meoryTotal = Single<JavaIosBridge>.Instance.CallJava<long>("getTotalMemorySize");
-
-      return meoryTotal;
+      return Single<JavaIosBridge>.Instance.CallJava<long>("getTotalMemorySize");
     }
 
     /// <summary>
@@ -168,13 +140,13 @@ namespace Assets.Plugins.Scripts.PlatForm
     /// <returns></returns>
     public static long GetAvailableMemory()
     {
-      long meoryAvlia = 0;
+      long availableMemory = 0;
       if (!Application.isEditor)
       {
-        meoryAvlia = Single<JavaIosBridge>.Instance.CallJava<long>("getAvailableMemory");
+        availableMemory = Single<JavaIosBridge>.Instance.CallJava<long>("getAvailableMemory");
       }
 
-      return meoryAvlia;
+      return availableMemory;
     }
 
     /// <summary>
@@ -265,9 +237,7 @@ namespace Assets.Plugins.Scripts.PlatForm
 
     public static string GetIdfa()
     {
-      string idif = string.Empty;
-
-      return idif;
+      return string.Empty;
     }
 
     /// <summary>

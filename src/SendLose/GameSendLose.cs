@@ -153,7 +153,7 @@ namespace Assets.Plugins.Scripts.SendLose
       json["version"] = SystemConfig.AppVersion;
       json["ip"] = Main.clientIp;
       json["is_first"] = _isFirst;
-      json["time_diff"] = DateTime.Now.Ticks / 10000 - (long)_lastSendTime;
+      json["time_diff"] = DateTime.Now.Ticks / 10000 - _lastSendTime;
       json["first_install"] = SystemConfig.IsFirstInstall ? 1 : 0;
 
       json["role_id"] = SystemConfig.RoleId;

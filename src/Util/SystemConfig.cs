@@ -389,7 +389,7 @@ namespace Assets.Plugins.Scripts.Util
         public static void SaveExtCfg(string key, string value)
         {
             _isNeedWriteCfg = true;
-            _extCfgJd[key] = (JsonData)value;
+            _extCfgJd[key] = value;
         }
 
         public static void SaveExtCfg()
