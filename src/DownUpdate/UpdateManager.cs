@@ -543,20 +543,20 @@ namespace Assets.Plugins.Scripts.DownUpdate
         /// <summary>
         /// Kb或者Mb自动转化输出
         /// </summary>
-        /// <param name="kb"></param>
+        /// <param name="size"></param>
         /// <returns></returns>
-        public static string AutoKbOrMb(double kb)
+        public static string AutoKbOrMb(double size)
         {
             string str;
-            if (kb < 1048576)
+            if (size < 1048576)
             {
-                kb = Math.Round(kb / 1024);
-                str = kb + "KB";
+                size = Math.Round(size / 1024);
+                str = size + "KB";
             }
             else
             {
-                kb = Math.Round(kb / 1048576, 1);
-                str = kb + "MB";
+                size = Math.Round(size / 1048576, 1);
+                str = size + "MB";
             }
             return str;
         }

@@ -90,7 +90,7 @@ namespace Assets.Plugins.Scripts.Util
         public static string FormatGetUrl(string url, Dictionary<string, string> argvLs)
         {
             string time = TimeUtil.TimeStamp();
-            string mByte = "Router:CLIENT_API:YOUR_CLIENT_API_KEY#" + time;
+            string sign = "Router:CLIENT_API:YOUR_CLIENT_API_KEY#" + time;
             string sGet = url + "?";
 
             List<string> keyList = argvLs.Keys.ToList();
@@ -105,12 +105,12 @@ namespace Assets.Plugins.Scripts.Util
                 else {
                     sGet += "&" + WWW.EscapeURL(k) + "=" + WWW.EscapeURL(v);
                 }
-                mByte += "#" + k + "|" + v;
+                sign += "#" + k + "|" + v;
             }
 
-            mByte = Md5Util.CreateMd5(mByte);
+            sign = Md5Util.CreateMd5(sign);
 
-            sGet += "&time=" + time + "&md5=" + mByte;
+            sGet += "&time=" + time + "&md5=" + sign;
 
             GLog.Info("=======build http str : "+sGet);
 
